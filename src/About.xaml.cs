@@ -12,14 +12,14 @@ namespace PhotoSafe
     {
         public About()
         {
-            if (App.userMode != App.UserMode.None)
+            if (App.userMode != App.UserMode.NotSet)
             {
                 InitializeComponent();
             }
         }
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            if (App.userMode == App.UserMode.None)
+            if (App.userMode == App.UserMode.NotSet)
             {
                 this.NavigationService.GoBack();
             }

@@ -7,7 +7,7 @@ using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework.Media;
-using GlobalFuncs = GlobalFunctions;
+using GlobalFuncs = PhotoSafe.GlobalFunctions;
 
 namespace PhotoSafe
 {

@@ -9,7 +9,7 @@ using System.Windows.Media.Imaging;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Controls.Primitives;
-using GlobalFuncs = GlobalFunctions;
+using GlobalFuncs = PhotoSafe.GlobalFunctions;
 
 namespace PhotoSafe
 {
@@ -18,7 +18,7 @@ namespace PhotoSafe
         
         public FolderList()
         {
-            if (App.userMode != App.UserMode.None)
+            if (App.userMode != App.UserMode.NotSet)
             {
                 InitializeComponent();
                 Loaded += new RoutedEventHandler(FolderList_Loaded);
@@ -27,7 +27,7 @@ namespace PhotoSafe
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            if (App.userMode == App.UserMode.None)
+            if (App.userMode == App.UserMode.NotSet)
             {
                 this.NavigationService.GoBack();
             }

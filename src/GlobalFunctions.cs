@@ -457,8 +457,9 @@ namespace PhotoSafe
             }
 
             MemoryStream ms = new MemoryStream();
-            // The JPEG is left in memory for the caller to save.
+            // The JPEG is left in memory, rewound, for the caller to save.
             wbTarget.SaveJpeg(ms, wbTarget.PixelWidth, wbTarget.PixelHeight, 0, 100);
+            ms.Position = 0;
             return ms;
         }
     }

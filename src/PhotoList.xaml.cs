@@ -35,7 +35,7 @@ namespace PhotoSafe
         {
             // Setup is skipped when no user mode is set. OnNavigatedTo then sends the user back
             // before the page is used.
-            if (App.userMode != App.UserMode.None)
+            if (App.userMode != App.UserMode.NotSet)
             {
                 InitializeComponent();
 
@@ -57,7 +57,7 @@ namespace PhotoSafe
         /// <param name="e"></param>
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            if (App.userMode == App.UserMode.None)
+            if (App.userMode == App.UserMode.NotSet)
             {
                 NavigationService.GoBack();
             }

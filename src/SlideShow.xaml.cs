@@ -9,7 +9,7 @@ using Microsoft.Phone.Controls;
 using Telerik.Windows.Controls;
 using Microsoft.Phone.Tasks;
 using System.Windows.Threading;
-using GlobalFuncs = GlobalFunctions;
+using GlobalFuncs = PhotoSafe.GlobalFunctions;
 
 namespace PhotoSafe
 {
@@ -30,7 +30,7 @@ namespace PhotoSafe
 
         public SlideShow()
         {
-            if (App.userMode != App.UserMode.None)
+            if (App.userMode != App.UserMode.NotSet)
             {
                 InitializeComponent();
                 ProcessingTimer.Interval = TimeSpan.FromMilliseconds(250);
@@ -41,7 +41,7 @@ namespace PhotoSafe
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            if (App.userMode == App.UserMode.None)
+            if (App.userMode == App.UserMode.NotSet)
             {
                 this.NavigationService.GoBack();
             }
