@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using PhotoSafe;
@@ -6,9 +7,14 @@ using Xunit;
 namespace Tests
 {
     // One test a job, driven as a user does through the host's commands.
-    public class JobTests
+    public class JobTests : IDisposable
     {
         private readonly Phone phone = new Phone();
+
+        public void Dispose()
+        {
+            phone.Dispose();
+        }
         private static readonly string[] LogIn = { "type PasswordText secure", "tap SubmitButton" };
 
         private void SetPasswords(string unsecure = null)

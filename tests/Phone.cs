@@ -13,7 +13,7 @@ namespace Tests
 {
     // The app on the stand-in phone with a store and media library of its own; each Run starts it
     // anew through the host and types the lines given, and returns the screens it printed.
-    public sealed class Phone
+    public sealed class Phone : IDisposable
     {
         public readonly string Root = Directory.CreateTempSubdirectory("phone").FullName;
         public string Output = "";
@@ -23,6 +23,11 @@ namespace Tests
             Environment.SetEnvironmentVariable("PHONE_STORE", Store);
             Environment.SetEnvironmentVariable("PHONE_MEDIA", Media);
             App.userMode = App.UserMode.Secure;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Root, true);
         }
 
         public string Store => Path.Combine(Root, "store");

@@ -8,9 +8,14 @@ using Xunit;
 namespace Tests
 {
     // The storage rules that the jobs rest on, called as the pages call them.
-    public class RuleTests
+    public class RuleTests : IDisposable
     {
         private readonly Phone phone = new Phone();
+
+        public void Dispose()
+        {
+            phone.Dispose();
+        }
 
         [Theory]
         [InlineData(90, "blue red / yellow lime")]

@@ -100,11 +100,11 @@ namespace PhoneHost
                     }
                     else
                     {
-                        ((TextBox)element).Text = text;
+                        As<TextBox>(element).Text = text;
                     }
                     break;
                 case "key/3":
-                    ((UIElement)element).RaiseKeyUp(w[2] == "enter" ? Key.Enter : Key.None);
+                    As<UIElement>(element).RaiseKeyUp(w[2] == "enter" ? Key.Enter : Key.None);
                     break;
                 case "tap/2":
                     Tap(element);
@@ -114,13 +114,13 @@ namespace PhoneHost
                     break;
                 case "select/3":
                     Item(element, w[2]);
-                    ((ListBox)element).SelectedItem = ((ListBox)element).Items[int.Parse(w[2])];
+                    As<ListBox>(element).SelectedItem = As<ListBox>(element).Items[int.Parse(w[2])];
                     break;
                 case "flick/3":
                     Listener(element).RaiseFlick(element, w[2] == "left" ? -1000 : 1000);
                     break;
                 case "pinch/3":
-                    var area = (FrameworkElement)element;
+                    var area = As<FrameworkElement>(element);
                     Listener(element).RaisePinch(element, new Point(area.ActualWidth / 4, area.ActualHeight / 4), new Point(area.ActualWidth * 3 / 4, area.ActualHeight * 3 / 4), Number(w[2]));
                     break;
                 case "drag/4":
@@ -152,6 +152,11 @@ namespace PhoneHost
 
         private static PhoneApplicationPage Page => (PhoneApplicationPage)Frame.Content;
 
+        private static T As<T>(object element) where T : class
+        {
+            return element as T ?? throw new UnknownException(((FrameworkElement)element).Name + " is no " + typeof(T).Name);
+        }
+
         private static double Number(string text)
         {
             return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double n) ? n : throw new UnknownException("not a number: " + text);
@@ -165,7 +170,7 @@ namespace PhoneHost
 
         private static GestureListener Listener(object element)
         {
-            return GestureService.GetGestureListener((DependencyObject)element) ?? throw new UnknownException("no gestures on that element");
+            return GestureService.GetGestureListener(As<DependencyObject>(element)) ?? throw new UnknownException("no gestures on that element");
         }
 
         private static void Tap(object element)
@@ -176,7 +181,7 @@ namespace PhoneHost
             }
             else
             {
-                ((UIElement)element).RaiseTap();
+                As<UIElement>(element).RaiseTap();
             }
         }
 

@@ -166,7 +166,7 @@ namespace System.Windows
 
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
-            Console.WriteLine("[message] " + caption + ": " + messageBoxText + (button == MessageBoxButton.OKCancel ? " (ok/cancel)" : ""));
+            Console.WriteLine("[message] " + (caption == "" ? "" : caption + ": ") + messageBoxText + (button == MessageBoxButton.OKCancel ? " (ok/cancel)" : ""));
             if (button == MessageBoxButton.OK)
             {
                 return MessageBoxResult.OK;
