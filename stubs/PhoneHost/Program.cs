@@ -36,48 +36,54 @@ namespace PhoneHost
             XElement manifest = XElement.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "WMAppManifest.xml"));
             string start = manifest.Descendants("DefaultTask").First().Attribute("NavigationPage").Value;
             Type appType = Assembly.Load("App").GetTypes().First(t => t.IsSubclassOf(typeof(Application)));
-            string line = "start";
-            do
+            int? end = Step(() =>
             {
-                try
-                {
-                    if (line == "start")
-                    {
-                        Activator.CreateInstance(appType);
-                        PhoneApplicationService.Current.RaiseLaunching();
-                        Frame.Navigate(new Uri("/" + start + (token == null ? "" : "?token=" + Uri.EscapeDataString(token)), UriKind.Relative));
-                    }
-                    else if (!Run(line))
-                    {
-                        break;
-                    }
-                    DispatcherTimer.PassTime(TimeSpan.FromMilliseconds(500));
-                    Print();
-                }
-                catch (UnknownException e)
-                {
-                    Console.WriteLine(e.Message);
-                }
-                catch (Exception e)
-                {
-                    e = e is TargetInvocationException ? e.InnerException : e;
-                    if (Application.Current == null || !Application.Current.RaiseUnhandledException(e))
-                    {
-                        Console.WriteLine("[the app ended] unhandled " + e);
-                        return 1;
-                    }
-                }
+                Activator.CreateInstance(appType);
+                PhoneApplicationService.Current.RaiseLaunching();
+                Frame.Navigate(new Uri("/" + start + (token == null ? "" : "?token=" + Uri.EscapeDataString(token)), UriKind.Relative));
+                return true;
+            });
+            string line;
+            while (end == null && (line = Console.ReadLine()?.Trim()) != null && line != "quit")
+            {
+                Console.WriteLine("> " + line);
+                end = Step(() => Run(line));
             }
-            while ((line = Console.ReadLine()?.Trim()) != null && line != "quit" && Echo(line));
+            if (end == 1)
+            {
+                return 1;
+            }
             PhoneApplicationService.Current.RaiseClosing();
             Console.WriteLine("[the app closed]");
             return 0;
         }
 
-        private static bool Echo(string line)
+        // Does one step, lets 0.5 s pass and prints the screen; 0 when the step closed the app, 1 when the app ended on an exception.
+        private static int? Step(Func<bool> step)
         {
-            Console.WriteLine("> " + line);
-            return true;
+            try
+            {
+                if (!step())
+                {
+                    return 0;
+                }
+                DispatcherTimer.PassTime(TimeSpan.FromMilliseconds(500));
+                Print();
+            }
+            catch (UnknownException e)
+            {
+                Console.WriteLine(e.Message);
+            }
+            catch (Exception e)
+            {
+                e = e is TargetInvocationException ? e.InnerException : e;
+                if (Application.Current == null || !Application.Current.RaiseUnhandledException(e))
+                {
+                    Console.WriteLine("[the app ended] unhandled " + e);
+                    return 1;
+                }
+            }
+            return null;
         }
 
         // Carries out one command; false when it closes the app.
@@ -113,8 +119,9 @@ namespace PhoneHost
                     Tap(Find(w[3], Item(element, w[2])));
                     break;
                 case "select/3":
-                    Item(element, w[2]);
-                    As<ListBox>(element).SelectedItem = As<ListBox>(element).Items[int.Parse(w[2])];
+                    var list = As<ListBox>(element);
+                    Item(list, w[2]);
+                    list.SelectedItem = list.Items[int.Parse(w[2])];
                     break;
                 case "flick/3":
                     Listener(element).RaiseFlick(element, w[2] == "left" ? -1000 : 1000);

@@ -170,6 +170,11 @@ namespace Microsoft.Phone.Tasks
     {
         public Stream ChosenPhoto { get; internal set; }
         public string OriginalFileName { get; internal set; }
+
+        internal static PhotoResult FromFile(string path)
+        {
+            return new PhotoResult { OriginalFileName = path, ChosenPhoto = string.IsNullOrEmpty(path) ? null : File.OpenRead(path) };
+        }
     }
 
     // The launchers write what the phone would open, and do nothing else.
@@ -219,7 +224,7 @@ namespace Microsoft.Phone.Tasks
     {
         public void Show()
         {
-            Choose("photo chooser", path => new PhotoResult { OriginalFileName = path, ChosenPhoto = string.IsNullOrEmpty(path) ? null : File.OpenRead(path) });
+            Choose("photo chooser", PhotoResult.FromFile);
         }
     }
 
@@ -227,7 +232,7 @@ namespace Microsoft.Phone.Tasks
     {
         public void Show()
         {
-            Choose("camera", path => new PhotoResult { OriginalFileName = path, ChosenPhoto = string.IsNullOrEmpty(path) ? null : File.OpenRead(path) });
+            Choose("camera", PhotoResult.FromFile);
         }
     }
 }

@@ -64,9 +64,10 @@ namespace System.Windows
         internal XamlLoader Loader;
         internal System.Xml.Linq.XElement Root;
 
-        public DependencyObject LoadContent()
+        // The template's element for that item, with {Binding} read from it.
+        internal UIElement LoadContent(object item)
         {
-            return Loader.LoadTemplate(Root, null);
+            return Loader.LoadTemplate(Root, item);
         }
     }
 
@@ -337,7 +338,7 @@ namespace System.Windows.Controls
                 foreach (object item in value ?? new object[0])
                 {
                     Items.Add(item);
-                    Containers.Add(ItemTemplate == null ? item as UIElement : ItemTemplate.Loader.LoadTemplate(ItemTemplate.Root, item));
+                    Containers.Add(ItemTemplate == null ? item as UIElement : ItemTemplate.LoadContent(item));
                 }
                 OnItemsSourceChanged();
             }
