@@ -80,7 +80,8 @@ namespace PhotoSafe
                 App.userMode = App.UserMode.Secure;
                 NavigationService.Navigate(new Uri("/FolderList.xaml", UriKind.Relative));
             }
-            else if (PasswordText.Password == GlobalFuncs.IsoStorage_ReadTextFile("Authentication", "PasswordUnsecure"))
+            // A blank password is never saved, so an empty stored one means none is set.
+            else if (PasswordText.Password != "" && PasswordText.Password == GlobalFuncs.IsoStorage_ReadTextFile("Authentication", "PasswordUnsecure"))
             {
                 ImportPhotosExtrasPhoto();
                 PasswordText.Password = "";
