@@ -49,7 +49,9 @@ namespace PhotoSafe
 
         void SlideShow_Loaded(object sender, RoutedEventArgs e)
         {
-            OpenProcessingWindow();
+            // Loaded fires again on coming back from About or Settings; the show is loaded once.
+            if (Photos == null)
+                OpenProcessingWindow();
         }
 
         private void LoadSlideShow()
