@@ -43,8 +43,9 @@ namespace Tests
             Assert.Contains("text FolderName: 我的照片 | text FileCount: 0 | button LockButton: Images/Lock.png", screens[6]);
             Assert.Equal("abc", GlobalFunctions.IsoStorage_ReadTextFile("Authentication", "密码"));
 
-            screens = phone.Run("type PasswordText abc", "tap SubmitButton");
-            Assert.Contains("--- /FolderList.xaml", screens[2]);
+            screens = phone.Run("tap SubmitButton", "type PasswordText abc", "tap SubmitButton");
+            Assert.Contains("Invalid Password.", screens[1]);
+            Assert.Contains("--- /FolderList.xaml", screens[3]);
         }
 
         [Fact]
@@ -144,12 +145,12 @@ namespace Tests
             phone.AddPhotos("A", 40, 60, 80);
             GlobalFunctions.IsoStorage_AddSubFolder("Pictures", "E");
             string[] size = phone.Photos("A").Select(p => "image: " + phone.Size("A", p)).ToArray();
-            string[] screens = RunLoggedIn("select listBox1 0", "appbar slide show", "wait 1500", "wait 1500", "wait 1500", "appbar pause", "wait 3000",
+            string[] screens = RunLoggedIn("select listBox1 0", "appbar slide show", "wait 1500", "wait 1500", "wait 1500", "appbar about", "back", "appbar pause", "wait 3000",
                 "appbar play", "wait 1500", "appbar next", "appbar previous", "appbar close", "back", "select listBox1 1", "appbar slide show");
-            string[] expected = { size[0], size[1], size[2], size[0], size[0], size[0], size[0], size[1], size[2], size[1] };
-            Assert.Equal(expected, screens.Skip(4).Take(10).Select(s => size.First(s.Contains)));
-            Assert.Contains("--- /PhotoList.xaml", screens[14]);
-            Assert.Contains("你必须先添加照片后才可查看幻灯片", screens[17]);
+            string[] expected = { size[0], size[1], size[2], size[0], size[0], size[0], size[0], size[0], size[1], size[2], size[1] };
+            Assert.Equal(expected, screens.Skip(4).Take(4).Concat(screens.Skip(9).Take(7)).Select(s => size.First(s.Contains)));
+            Assert.Contains("--- /PhotoList.xaml", screens[16]);
+            Assert.Contains("你必须先添加照片后才可查看幻灯片", screens[19]);
         }
 
         [Fact]
