@@ -175,7 +175,7 @@ namespace PhotoSafe
                 }
                 // OpenOrCreate keeps any old content, so the length is reset to 0 below. Without
                 // that, a shorter text would leave old bytes behind.
-                using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(filename, FileMode.OpenOrCreate, IsolatedStorageFile.GetUserStoreForApplication()))
+                using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(filename, FileMode.OpenOrCreate, iso))
                 {
                     using (BinaryWriter sw = new BinaryWriter(stream))
                     {
@@ -410,10 +410,12 @@ namespace PhotoSafe
                 Stream rotatedStream;
                 string Filepath = FolderName + @"\" + FileName;
                 // The read stream is closed before ReplacePhoto deletes the same file. The rotated
-                // image is already held in memory.
+                // image is already held in memory; a full turn hands back the file's own stream,
+                // and the photo stays as it is.
                 using (IsolatedStorageFileStream ioStream = iso.OpenFile(Filepath, FileMode.Open, FileAccess.Read))
                 {
                     rotatedStream = RotateStream(ioStream, Angle);
+                    if (rotatedStream == ioStream) return;
                 }
                 IsoStorage_ReplacePhoto(rotatedStream, FolderName, FileName);
             }
