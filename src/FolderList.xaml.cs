@@ -64,7 +64,7 @@ namespace PhotoSafe
             if (lb.SelectedItem != null)
             {
                 GlobalFuncs.FolderClass folder = (GlobalFuncs.FolderClass)((ListBox)sender).SelectedItem;
-                NavigationService.Navigate(new Uri("/PhotoList.xaml?FolderName=" + folder.FolderName, UriKind.Relative));
+                NavigationService.Navigate(new Uri("/PhotoList.xaml?FolderName=" + Uri.EscapeDataString(folder.FolderName), UriKind.Relative));
             }
         }
 

@@ -111,7 +111,7 @@ namespace PhotoSafe
             {
                 GlobalFunctions.PhotoClass t = (GlobalFunctions.PhotoClass)((ListBox)sender).SelectedItem;
                 // Items are thumbnails, so the prefix is stripped to open the full photo.
-                NavigationService.Navigate(new System.Uri("/ViewImage.xaml?FolderName=" + FolderName + "&FileName=" + t.FileName.Replace("TN_",""), UriKind.Relative));
+                NavigationService.Navigate(new System.Uri("/ViewImage.xaml?FolderName=" + Uri.EscapeDataString(FolderName) + "&FileName=" + t.FileName.Replace("TN_",""), UriKind.Relative));
             }
         }
         //========================================================
@@ -161,7 +161,7 @@ namespace PhotoSafe
                 MessageBox.Show("你必须先添加照片后才可查看幻灯片");
                 return;
             }
-            NavigationService.Navigate(new System.Uri("/SlideShow.xaml?FolderName=" + FolderName, UriKind.Relative));
+            NavigationService.Navigate(new System.Uri("/SlideShow.xaml?FolderName=" + Uri.EscapeDataString(FolderName), UriKind.Relative));
         }
         //========================================================
         private void AboutMenuItem_Click(object sender, EventArgs e)
