@@ -63,7 +63,7 @@ namespace PhotoSafe
 
             if (lb.SelectedItem != null)
             {
-                GlobalFuncs.FolderClass folder = (GlobalFuncs.FolderClass)((ListBox)sender).SelectedItem;
+                GlobalFuncs.FolderClass folder = (GlobalFuncs.FolderClass)lb.SelectedItem;
                 NavigationService.Navigate(new Uri("/PhotoList.xaml?FolderName=" + Uri.EscapeDataString(folder.FolderName), UriKind.Relative));
             }
         }

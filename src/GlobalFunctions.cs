@@ -260,7 +260,7 @@ namespace PhotoSafe
             {
                 // The scale is ThumbnailSize / width, applied to both sides. For example, 1000x750
                 // becomes 125x94 (750 * 0.125 = 93.75, rounded).
-                bitmap.SaveJpeg(photoStreamNew, (int)Math.Round(bitmap.PixelWidth * (float)(GlobalFunctions.ThumbnailSize / (float)bitmap.PixelWidth)), (int)Math.Round(bitmap.PixelHeight * (float)(GlobalFunctions.ThumbnailSize / (float)bitmap.PixelWidth)), 0, 100);
+                bitmap.SaveJpeg(photoStreamNew, (int)Math.Round(bitmap.PixelWidth * (GlobalFunctions.ThumbnailSize / (float)bitmap.PixelWidth)), (int)Math.Round(bitmap.PixelHeight * (GlobalFunctions.ThumbnailSize / (float)bitmap.PixelWidth)), 0, 100);
                 photoStreamNew.Flush();
             }
             bi = null;

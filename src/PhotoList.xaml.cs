@@ -109,7 +109,7 @@ namespace PhotoSafe
             ListBox lb = (ListBox)sender;
             if (lb.SelectedItem != null)
             {
-                GlobalFunctions.PhotoClass t = (GlobalFunctions.PhotoClass)((ListBox)sender).SelectedItem;
+                GlobalFunctions.PhotoClass t = (GlobalFunctions.PhotoClass)lb.SelectedItem;
                 // Items are thumbnails, so the prefix is stripped to open the full photo.
                 NavigationService.Navigate(new System.Uri("/ViewImage.xaml?FolderName=" + Uri.EscapeDataString(FolderName) + "&FileName=" + t.FileName.Replace("TN_",""), UriKind.Relative));
             }
