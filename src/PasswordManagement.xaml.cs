@@ -39,7 +39,7 @@ namespace PhotoSafe
 
             if (PasswordText.Password == ConfirmPasswordText.Password)
             {
-                if (PasswordText.Password != "" && PasswordText.Password != "")
+                if (PasswordText.Password != "")
                 {
                     if (passwordType == PasswordType.Secure)
                     {
