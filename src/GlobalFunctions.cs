@@ -106,26 +106,26 @@ namespace PhotoSafe
             // The unlocked list is a single string of "|name|" entries. A folder counts as locked
             // unless its exact delimited name is present, so a missing or empty file means every
             // folder is locked.
-            string x = GlobalFunctions.IsoStorage_ReadTextFile("Authentication", "UnlockedFolders");
-            return (!(x.Contains("|" + FolderName + "|")));
+            string unlockedFolders = GlobalFunctions.IsoStorage_ReadTextFile("Authentication", "UnlockedFolders");
+            return (!(unlockedFolders.Contains("|" + FolderName + "|")));
         }
         //========================================================
         public static void IsoStorage_LockFolder(string FolderName)
         {
-            string x = GlobalFunctions.IsoStorage_ReadTextFile("Authentication", "UnlockedFolders");
+            string unlockedFolders = GlobalFunctions.IsoStorage_ReadTextFile("Authentication", "UnlockedFolders");
             // Replace removes every occurrence, so duplicate entries from repeated unlocks are all
             // cleared.
-            x = x.Replace("|" + FolderName + "|", "");
-            IsoStorage_SaveTextFile(x, "Authentication", "UnlockedFolders");
+            unlockedFolders = unlockedFolders.Replace("|" + FolderName + "|", "");
+            IsoStorage_SaveTextFile(unlockedFolders, "Authentication", "UnlockedFolders");
         }
         //========================================================
         public static void IsoStorage_UnlockFolder(string FolderName)
         {
-            string x = GlobalFunctions.IsoStorage_ReadTextFile("Authentication", "UnlockedFolders");
+            string unlockedFolders = GlobalFunctions.IsoStorage_ReadTextFile("Authentication", "UnlockedFolders");
             // Appends without checking for an existing entry. Duplicates are harmless because
             // locking removes them all.
-            x = x + "|" + FolderName + "|";
-            IsoStorage_SaveTextFile(x, "Authentication", "UnlockedFolders");
+            unlockedFolders = unlockedFolders + "|" + FolderName + "|";
+            IsoStorage_SaveTextFile(unlockedFolders, "Authentication", "UnlockedFolders");
         }
 
         //========================================================

@@ -109,9 +109,9 @@ namespace PhotoSafe
             ListBox lb = (ListBox)sender;
             if (lb.SelectedItem != null)
             {
-                GlobalFunctions.PhotoClass t = (GlobalFunctions.PhotoClass)lb.SelectedItem;
+                GlobalFunctions.PhotoClass photo = (GlobalFunctions.PhotoClass)lb.SelectedItem;
                 // Items are thumbnails, so the prefix is stripped to open the full photo.
-                NavigationService.Navigate(new System.Uri("/ViewImage.xaml?FolderName=" + Uri.EscapeDataString(FolderName) + "&FileName=" + t.FileName.Replace("TN_",""), UriKind.Relative));
+                NavigationService.Navigate(new System.Uri("/ViewImage.xaml?FolderName=" + Uri.EscapeDataString(FolderName) + "&FileName=" + photo.FileName.Replace("TN_",""), UriKind.Relative));
             }
         }
         //========================================================

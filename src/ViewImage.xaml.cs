@@ -78,11 +78,11 @@ namespace PhotoSafe
 
             photoClass = GlobalFunctions.IsoStorage_GetPhotos(FolderName, GlobalFunctions.PhotoType.Full, true);
 
-            foreach (GlobalFunctions.PhotoClass myClass in photoClass)
+            foreach (GlobalFunctions.PhotoClass photo in photoClass)
             {
-                if (myClass.FileName == FileName)
+                if (photo.FileName == FileName)
                 {
-                    photoClassCurrentIndex = photoClass.IndexOf(myClass);
+                    photoClassCurrentIndex = photoClass.IndexOf(photo);
                     break;
                 }
             }
